@@ -480,7 +480,7 @@ namespace DBTFOracleConnector
                         Schema = p[0],
                         ProcedureCode = code,
                         Selected = false,
-                        CodeType = CodeType.PROCEDURE
+                        CodeType = CodeType.StoredProcedure
                     };
 
                     // Match positions are taken in the full text including the added prefix, so
@@ -543,7 +543,7 @@ namespace DBTFOracleConnector
                             Schema = p[0],
                             ProcedureCode = textcode + reader.GetString(1).Replace("\n\n", "\r\n"),
                             Selected = false,
-                            CodeType = CodeType.VIEW
+                            CodeType = CodeType.View
                         };
 
                         foreach (Match m in rexpr.Matches(newproc.ProcedureCode))
@@ -732,7 +732,7 @@ namespace DBTFOracleConnector
                         Schema = p[0],
                         ProcedureCode = code,
                         Selected = false,
-                        CodeType = CodeType.PROCEDURE
+                        CodeType = CodeType.StoredProcedure
                     };
 
                     foreach (Match m in rexpr.Matches(newproc.ProcedureCode))
@@ -801,7 +801,7 @@ namespace DBTFOracleConnector
                             Schema = p[0],
                             ProcedureCode = textcode + code,
                             Selected = false,
-                            CodeType = CodeType.VIEW
+                            CodeType = CodeType.View
                         };
 
                         foreach (Match m in rexpr.Matches(newproc.ProcedureCode))
@@ -849,17 +849,17 @@ namespace DBTFOracleConnector
                     con.Open();
                     // The flags are tested bit by bit, so one connection can search tables and
                     // code together.
-                    if (((connection.Scope & SearchScope.TABLES) == SearchScope.TABLES) && !String.IsNullOrEmpty(tables))
+                    if (((connection.Scope & SearchScope.Tables) == SearchScope.Tables) && !String.IsNullOrEmpty(tables))
                     {
                         SearchTables(con, tables, searchexpr, ignorecase);
                     }
-                    if (((connection.Scope & SearchScope.PROCEDURES) == SearchScope.PROCEDURES) && !String.IsNullOrEmpty(procedures))
+                    if (((connection.Scope & SearchScope.Procedures) == SearchScope.Procedures) && !String.IsNullOrEmpty(procedures))
                     {
                         SearchProcs(con, procedures, searchexpr, ignorecase);
                     }
-                    // Views are searched under the PROCEDURES flag, as views and stored code share
+                    // Views are searched under the Procedures flag, as views and stored code share
                     // one scope.
-                    if (((connection.Scope & SearchScope.PROCEDURES) == SearchScope.PROCEDURES) && !String.IsNullOrEmpty(views))
+                    if (((connection.Scope & SearchScope.Procedures) == SearchScope.Procedures) && !String.IsNullOrEmpty(views))
                     {
                         SearchViews(con, views, searchexpr, ignorecase);
                     }
@@ -892,15 +892,15 @@ namespace DBTFOracleConnector
                     // stop.
                     bool opened = true;
                     await con.OpenAsync();
-                    if (((connection.Scope & SearchScope.TABLES) == SearchScope.TABLES) && !String.IsNullOrEmpty(tables))
+                    if (((connection.Scope & SearchScope.Tables) == SearchScope.Tables) && !String.IsNullOrEmpty(tables))
                     {
                         opened = await SearchTablesAsync(con, tables, searchexpr, ignorecase);
                     }
-                    if (opened && ((connection.Scope & SearchScope.PROCEDURES) == SearchScope.PROCEDURES) && !String.IsNullOrEmpty(procedures))
+                    if (opened && ((connection.Scope & SearchScope.Procedures) == SearchScope.Procedures) && !String.IsNullOrEmpty(procedures))
                     {
                         opened = await SearchProcsAsync(con, procedures, searchexpr, ignorecase);
                     }
-                    if (opened && ((connection.Scope & SearchScope.PROCEDURES) == SearchScope.PROCEDURES) && !String.IsNullOrEmpty(views))
+                    if (opened && ((connection.Scope & SearchScope.Procedures) == SearchScope.Procedures) && !String.IsNullOrEmpty(views))
                     {
                         await SearchViewsAsync(con, views, searchexpr, ignorecase);
                     }
@@ -1083,13 +1083,13 @@ namespace DBTFOracleConnector
             else if (result is ProcResult)
             {
                 ProcResult presult = result as ProcResult;
-                // Code types other than PROCEDURE and VIEW are left untouched.
+                // Code types other than StoredProcedure and View are left untouched.
                 switch(presult.CodeType)
                 {
-                    case CodeType.PROCEDURE:
+                    case CodeType.StoredProcedure:
                         ReplaceInProc(connection, presult, searchexpr, ignorecase);
                         break;
-                    case CodeType.VIEW:
+                    case CodeType.View:
                         ReplaceInView(connection, presult, searchexpr, ignorecase);
                         break;
                 }
@@ -1238,10 +1238,10 @@ namespace DBTFOracleConnector
                 ProcResult presult = result as ProcResult;
                 switch (presult.CodeType)
                 {
-                    case CodeType.PROCEDURE:
+                    case CodeType.StoredProcedure:
                         DeleteProcedure(connection, presult);
                         break;
-                    case CodeType.VIEW:
+                    case CodeType.View:
                         DeleteView(connection, presult);
                         break;
                 }

@@ -14,6 +14,6 @@ namespace DBTFCommons.Data
         [EnumMember]
         View = 1,
         [EnumMember]
-        Procedure = 2,
+        StoredProcedure = 2,
     }
 }

@@ -4,8 +4,8 @@ using System.Runtime.Serialization;
 namespace DBTFCommons.Data
 {
     /// <summary>
-    /// A flags enum in which All is exactly Tables | StortedProcs (1 | 2 = 3). Any new member must
-    /// take the next unused bit (4, 8, ...), and All must be updated to include it.
+    /// A flags enum in which TablesAndProcedures is exactly Tables | Procedures (1 | 2 = 3). Any new
+    /// member must take the next unused bit (4, 8, ...), and TablesAndProcedures must be updated to include it.
     /// </summary>
     [Serializable]
     [DataContract(Namespace = "http://schemas.datacontract.org/2004/07/DBTFCommons.Data")]
@@ -15,8 +15,8 @@ namespace DBTFCommons.Data
         [EnumMember]
         Tables = 1,
         [EnumMember]
-        StortedProcs = 2,
+        Procedures = 2,
         [EnumMember]
-        All = 3
+        TablesAndProcedures = 3
     }
 }
