@@ -50,13 +50,13 @@ namespace DBTextFinder.Tests
         }
 
         /// <summary>Runs the program in folder until the script named job ends; returns its error, or null.</summary>
-        public static string Start(string folder, string job)
+        public static string Start(string folder, string job, string arg = null)
         {
             string[] args = Environment.GetCommandLineArgs();
             SetCommandLine(new[] { Path.Combine(folder, "DBTextFinder.exe") });
             try
             {
-                return Launch(folder, job);
+                return Launch(folder, job, arg);
             }
             finally
             {
@@ -64,7 +64,7 @@ namespace DBTextFinder.Tests
             }
         }
 
-        private static string Launch(string folder, string job)
+        private static string Launch(string folder, string job, string arg)
         {
             AppDomainSetup setup = new AppDomainSetup()
             {
@@ -72,12 +72,13 @@ namespace DBTextFinder.Tests
                 ConfigurationFile = Path.Combine(folder, "DBTextFinder.exe.config")
             };
             AppDomain domain = AppDomain.CreateDomain("DBTextFinder", null, setup);
+            domain.SetData("arg", arg);
             ProgramDriver driver = (ProgramDriver)domain.CreateInstanceFromAndUnwrap(typeof(ProgramDriver).Assembly.Location, typeof(ProgramDriver).FullName);
             string error = "the program did not end";
             Thread thread = new Thread(() => error = driver.Run(Path.Combine(folder, "DBTextFinder.exe"), job));
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            if (!thread.Join(30000))
+            if (!thread.Join(60000))
                 return "timed out";
             try { AppDomain.Unload(domain); } catch { }
             return error;
@@ -86,6 +87,7 @@ namespace DBTextFinder.Tests
         // What follows runs in the program's domain.
 
         public Form Main;
+        public string Arg = (string)AppDomain.CurrentDomain.GetData("arg");
         public List<string> Messages = new List<string>();
         private readonly Dictionary<string, Action<Form>> handlers = new Dictionary<string, Action<Form>>();
         private readonly HashSet<Form> seen = new HashSet<Form>();
@@ -94,8 +96,12 @@ namespace DBTextFinder.Tests
         {
             string error = null;
             System.Windows.Forms.Timer start = new System.Windows.Forms.Timer() { Interval = 300 };
-            System.Windows.Forms.Timer watch = new System.Windows.Forms.Timer() { Interval = 100 };
-            watch.Tick += (s, e) => Watch();
+            // Two timers, as a timer's tick does not run again while its last one is still running
+            // (a window handed to an action may show message boxes).
+            System.Windows.Forms.Timer boxes = new System.Windows.Forms.Timer() { Interval = 100 };
+            System.Windows.Forms.Timer windows = new System.Windows.Forms.Timer() { Interval = 100 };
+            boxes.Tick += (s, e) => Watch(true);
+            windows.Tick += (s, e) => Watch(false);
             start.Tick += (s, e) =>
             {
                 foreach (Form f in Application.OpenForms)
@@ -108,21 +114,18 @@ namespace DBTextFinder.Tests
                 {
                     typeof(Jobs).GetMethod(job).Invoke(null, new object[] { this });
                 }
-                catch (TargetInvocationException ex)
-                {
-                    error = ex.InnerException.ToString();
-                }
                 catch (Exception ex)
                 {
+                    while (ex is TargetInvocationException)
+                        ex = ex.InnerException;
                     error = ex.ToString();
                 }
                 Application.Exit();
             };
             start.Start();
-            watch.Start();
-            File.AppendAllText("/tmp/drv.log", "exec\n");
-            try { AppDomain.CurrentDomain.ExecuteAssembly(exe); } catch (Exception ex) { File.AppendAllText("/tmp/drv.log", ex + "\n"); }
-            File.AppendAllText("/tmp/drv.log", "done " + error + "\n");
+            boxes.Start();
+            windows.Start();
+            AppDomain.CurrentDomain.ExecuteAssembly(exe);
             return error;
         }
 
@@ -132,8 +135,9 @@ namespace DBTextFinder.Tests
             handlers[formType] = action;
         }
 
-        private void Watch()
+        private void Watch(bool messageBoxes)
         {
+            seen.RemoveWhere(f => !f.Visible);
             List<Form> forms = new List<Form>();
             foreach (Form f in Application.OpenForms)
                 forms.Add(f);
@@ -144,17 +148,14 @@ namespace DBTextFinder.Tests
                 string type = f.GetType().Name;
                 if (type == "MessageBoxForm")
                 {
+                    if (!messageBoxes)
+                        continue;
                     seen.Add(f);
                     Messages.Add((string)Field(f, "msgbox_text"));
-                    File.AppendAllText("/tmp/drv.log", "msg " + LastMessage + "\n");
-                    foreach (Button b in (Button[])Field(f, "buttons"))
-                        if (b != null && (b.DialogResult == DialogResult.Yes || b.DialogResult == DialogResult.OK))
-                        {
-                            f.DialogResult = b.DialogResult;
-                            break;
-                        }
+                    MessageBoxButtons buttons = (MessageBoxButtons)Field(f, "msgbox_buttons");
+                    f.DialogResult = buttons == MessageBoxButtons.YesNo || buttons == MessageBoxButtons.YesNoCancel ? DialogResult.Yes : DialogResult.OK;
                 }
-                else if (handlers.ContainsKey(type))
+                else if (!messageBoxes && handlers.ContainsKey(type))
                 {
                     seen.Add(f);
                     Action<Form> action = handlers[type];

@@ -65,7 +65,10 @@ namespace DBTextFinder
 
         private void SelectLanguage()
         {
-            string lang = ConfigurationManager.AppSettings.Get(Resources.SET_LANGUAGE);
+            // Read from the file that ModifyLanguage saves: Mono's RefreshSection does nothing, so
+            // ConfigurationManager.AppSettings would keep the value read at start.
+            KeyValueConfigurationElement setting = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings[Resources.SET_LANGUAGE];
+            string lang = setting == null ? null : setting.Value;
 
             // A missing or unsupported setting falls back to the system culture; Spanish is also
             // chosen for Aragonese, Catalan, Basque and Galician, and English for everything else.
@@ -117,8 +120,7 @@ namespace DBTextFinder
                         appSection.Settings[Resources.SET_LANGUAGE].Value = lang;
                     }
                     config.Save(ConfigurationSaveMode.Modified);
-                    // Without the refresh, the SelectLanguage call after this would read the
-                    // cached old value. If the save throws, the language stays as it was.
+                    // If the save throws, the language stays as it was.
                     ConfigurationManager.RefreshSection("appSettings");
                 }
                 catch (Exception ex)
