@@ -83,27 +83,29 @@ namespace DBTextFinder.Tests
             Click(p.Main, "OpManConnectors");
         }
 
-        private static void Fill(Form f, string password)
+        /// <summary>Fills the dialog from Arg: "connector|name|data source|catalog|user|password".</summary>
+        private static void Fill(ProgramDriver p, Form f, string password)
         {
+            string[] a = p.Arg.Split('|');
             ComboBox connectors = Get<ComboBox>(f, "cbConnector");
             foreach (object c in connectors.Items)
-                if (c.ToString() == "MySQL connector")
+                if (c.ToString() == a[0])
                     connectors.SelectedItem = c;
-            Get<TextBox>(f, "txtConnectionName").Text = "mydb";
-            Get<TextBox>(f, "txtDataSource").Text = "localhost";
-            Get<TextBox>(f, "txtCatalog").Text = "dbtf_my";
-            Get<TextBox>(f, "txtUser").Text = "dbtf";
-            Get<TextBox>(f, "txtPassword").Text = password;
+            Get<TextBox>(f, "txtConnectionName").Text = a[1];
+            Get<TextBox>(f, "txtDataSource").Text = a[2];
+            Get<TextBox>(f, "txtCatalog").Text = a[3];
+            Get<TextBox>(f, "txtUser").Text = a[4];
+            Get<TextBox>(f, "txtPassword").Text = password ?? a[5];
         }
 
         public static void Connections(ProgramDriver p)
         {
             p.When("DlgSetupConnection", f =>
             {
-                Fill(f, "wrong");
+                Fill(p, f, "wrong");
                 Click(f, "btnTest");
-                Check(p.LastMessage.Contains("denied"), "wrong password: " + p.LastMessage);
-                Fill(f, "dbtf_pw");
+                Check(p.Messages.Count == 1 && p.LastMessage != "Connection successful established", "wrong password: " + p.LastMessage);
+                Fill(p, f, null);
                 Click(f, "btnTest");
                 Check(p.LastMessage == "Connection successful established", "test: " + p.LastMessage);
                 Click(f, "btnSave");
@@ -115,12 +117,14 @@ namespace DBTextFinder.Tests
 
         public static void LoadConnection(ProgramDriver p)
         {
+            string[] a = p.Arg.Split('|');
             p.When("DlgSetupConnection", f =>
             {
-                Get<ComboBox>(f, "cbConnections").SelectedItem = "mydb";
-                Check(Get<ComboBox>(f, "cbConnector").SelectedItem.ToString() == "MySQL connector", "connector loaded");
-                Check(Get<TextBox>(f, "txtCatalog").Text == "dbtf_my" && Get<TextBox>(f, "txtUser").Text == "dbtf"
-                    && Get<TextBox>(f, "txtPassword").Text == "dbtf_pw" && Get<TextBox>(f, "txtDataSource").Text == "localhost", "fields loaded");
+                Get<ComboBox>(f, "cbConnections").SelectedItem = a[1];
+                Check(Get<ComboBox>(f, "cbConnector").SelectedItem.ToString() == a[0], "connector loaded");
+                Check(Get<TextBox>(f, "txtDataSource").Text == a[2] && Get<TextBox>(f, "txtUser").Text == a[4]
+                    && Get<TextBox>(f, "txtPassword").Text == a[5], "fields loaded");
+                Check(!Get<TextBox>(f, "txtCatalog").Visible || Get<TextBox>(f, "txtCatalog").Text == a[3], "catalog loaded");
                 f.Close();
             });
             Click(p.Main, "OpConnections");

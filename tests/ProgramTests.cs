@@ -81,21 +81,23 @@ namespace DBTextFinder.Tests
             Run("StartWithMySqlOnly");
         }
 
-        [Fact]
-        public void ConnectionIsTestedSavedAndLoaded()
+        [Theory]
+        [InlineData("MySQL connector|mydb|localhost|dbtf_my|dbtf|dbtf_pw", "DBTFMySqlConnector.DBTFMySqlConnector|localhost")]
+        [InlineData("Oracle connector|oradb|localhost/dbtf_ora||dbtf_ora|dbtf_ora_pw", "DBTFOracleConnector.DBTFOracleConnector|localhost/dbtf_ora")]
+        public void ConnectionIsTestedSavedAndLoaded(string arg, string provider)
         {
-            Run("Connections");
+            Run("Connections", arg);
             // Mono's RefreshSection does nothing: the saved connection is listed from the next start.
-            Run("LoadConnection");
+            Run("LoadConnection", arg);
             XElement saved = Config.Root.Element("connectionStrings").Elements("add").Single();
-            Assert.Equal("mydb", (string)saved.Attribute("name"));
-            Assert.Equal("DBTFMySqlConnector.DBTFMySqlConnector|localhost", (string)saved.Attribute("providerName"));
+            Assert.Equal(arg.Split('|')[1], (string)saved.Attribute("name"));
+            Assert.Equal(provider, (string)saved.Attribute("providerName"));
         }
 
         private void MySqlConnection()
         {
             MySqlConnectorTests.Reset();
-            AddConnection(ConfigFile, "mydb", MySqlConnectorTests.Conn, "DBTFMySqlConnector.DBTFMySqlConnector|localhost");
+            AddConnection(ConfigFile, "mydb", MySqlConnectorTests.Connection, "DBTFMySqlConnector.DBTFMySqlConnector|localhost");
         }
 
         [Fact]
@@ -106,12 +108,20 @@ namespace DBTextFinder.Tests
         }
 
         [Fact]
+        public void SearchWindowOnAnOracleConnection()
+        {
+            OracleConnectorTests.Reset();
+            AddConnection(ConfigFile, "oradb", OracleConnectorTests.Connection, "DBTFOracleConnector.DBTFOracleConnector|localhost/dbtf_ora");
+            Run("SearchWindow", "oradb|TITLE");
+        }
+
+        [Fact]
         public void EditorsRewriteARowAndAProcedure()
         {
             MySqlConnection();
             Run("Editors", "mydb|title");
-            Assert.Equal("Hello there", Db.Run(MySqlConnectorTests.Invariant, MySqlConnectorTests.Conn, "select title from notes where id = 1"));
-            Assert.Contains("hello earth", (string)Db.Run(MySqlConnectorTests.Invariant, MySqlConnectorTests.Conn,
+            Assert.Equal("Hello there", Db.Run(MySqlConnectorTests.Invariant, MySqlConnectorTests.Connection, "select title from notes where id = 1"));
+            Assert.Contains("hello earth", (string)Db.Run(MySqlConnectorTests.Invariant, MySqlConnectorTests.Connection,
                 "select routine_definition from information_schema.routines where routine_schema = 'dbtf_my' and routine_name = 'p_greet'"));
         }
 
@@ -120,8 +130,8 @@ namespace DBTextFinder.Tests
         {
             MySqlConnection();
             Run("Deletes", "mydb|title");
-            Assert.Null(Db.Run(MySqlConnectorTests.Invariant, MySqlConnectorTests.Conn, "select id from notes where id = 3"));
-            Assert.Null(Db.Run(MySqlConnectorTests.Invariant, MySqlConnectorTests.Conn, "select table_name from information_schema.views where table_schema = 'dbtf_my'"));
+            Assert.Null(Db.Run(MySqlConnectorTests.Invariant, MySqlConnectorTests.Connection, "select id from notes where id = 3"));
+            Assert.Null(Db.Run(MySqlConnectorTests.Invariant, MySqlConnectorTests.Connection, "select table_name from information_schema.views where table_schema = 'dbtf_my'"));
         }
 
         [Fact]

@@ -1015,11 +1015,9 @@ namespace DBTFOracleConnector
                     {
                         if (m.Selected)
                         {
-                            // Line breaks are removed before each replacement, which makes the
-                            // text shorter than when the offsets were stored; m.Index - 1 as the
-                            // start of the scan means every selected match uses an offset measured
-                            // in the original text.
-                            result.ProcedureCode = rexpr.Replace(result.ProcedureCode.Replace("\r\n",""), m.ReplaceEx, 1, m.Index - 1);
+                            // The text keeps its line breaks, so each stored offset still points
+                            // at its match; the scan starts just before it.
+                            result.ProcedureCode = rexpr.Replace(result.ProcedureCode, m.ReplaceEx, 1, m.Index - 1);
                         }
                     }
                     // The rewritten code is sent back as one CREATE OR REPLACE statement; DDL
