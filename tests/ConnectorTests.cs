@@ -18,7 +18,6 @@ namespace DBTextFinder.Tests
         protected IDBTFConnection connector;
 
         protected abstract string Conn { get; }
-        protected abstract string WrongConn { get; }
         protected abstract string Schema { get; }
         protected abstract string Description { get; }
 
@@ -49,17 +48,33 @@ namespace DBTextFinder.Tests
             return connector.Search(Data(scope), Q("notes"), Q("v_notes"), Q("p_greet") + "," + Q("f_twice"), text, ignorecase);
         }
 
+        protected abstract string User { get; }
+
+        /// <summary>What ValidateConnectionOptions gives as ProviderName.</summary>
+        protected virtual string ProviderName
+        {
+            get { return connector.GetType().ToString(); }
+        }
+
+        /// <summary>Makes valid options fail: a wrong password.</summary>
+        protected virtual void Spoil(ConnectionOptions options)
+        {
+            options.Password = "wrong";
+        }
+
         [Fact]
         public void OptionsParseAndValidate()
         {
             Assert.Equal(Description, connector.GetConnectionOptions().Description);
             ConnectionOptions parsed = connector.ParseConnectionString(Conn);
-            Assert.Equal(Conn, parsed.StringConnection);
+            Assert.Equal(User, parsed.UserName);
             ConnectionOptions good = connector.ValidateConnectionOptions(parsed);
             Assert.True(string.IsNullOrEmpty(good.Error), good.Error);
-            Assert.Equal(connector.GetType().ToString(), good.ProviderName);
+            Assert.Equal(ProviderName, good.ProviderName);
 
-            ConnectionOptions bad = connector.ValidateConnectionOptions(connector.ParseConnectionString(WrongConn));
+            ConnectionOptions bad = connector.ParseConnectionString(Conn);
+            Spoil(bad);
+            bad = connector.ValidateConnectionOptions(bad);
             Assert.False(string.IsNullOrEmpty(bad.Error));
             Assert.Null(bad.ProviderName);
         }

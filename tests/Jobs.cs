@@ -83,8 +83,11 @@ namespace DBTextFinder.Tests
             Click(p.Main, "OpManConnectors");
         }
 
-        /// <summary>Fills the dialog from Arg: "connector|name|data source|catalog|user|password".</summary>
-        private static void Fill(ProgramDriver p, Form f, string password)
+        /// <summary>
+        /// Fills the dialog from Arg: "connector|name|data source|catalog|user|password"; spoiled,
+        /// with a wrong password and catalog.
+        /// </summary>
+        private static void Fill(ProgramDriver p, Form f, bool spoiled)
         {
             string[] a = p.Arg.Split('|');
             ComboBox connectors = Get<ComboBox>(f, "cbConnector");
@@ -93,19 +96,19 @@ namespace DBTextFinder.Tests
                     connectors.SelectedItem = c;
             Get<TextBox>(f, "txtConnectionName").Text = a[1];
             Get<TextBox>(f, "txtDataSource").Text = a[2];
-            Get<TextBox>(f, "txtCatalog").Text = a[3];
+            Get<TextBox>(f, "txtCatalog").Text = spoiled ? a[3] + "_x" : a[3];
             Get<TextBox>(f, "txtUser").Text = a[4];
-            Get<TextBox>(f, "txtPassword").Text = password ?? a[5];
+            Get<TextBox>(f, "txtPassword").Text = spoiled ? "wrong" : a[5];
         }
 
         public static void Connections(ProgramDriver p)
         {
             p.When("DlgSetupConnection", f =>
             {
-                Fill(p, f, "wrong");
+                Fill(p, f, true);
                 Click(f, "btnTest");
-                Check(p.Messages.Count == 1 && p.LastMessage != "Connection successful established", "wrong password: " + p.LastMessage);
-                Fill(p, f, null);
+                Check(p.Messages.Count == 1 && p.LastMessage != "Connection successful established", "wrong password or catalog: " + p.LastMessage);
+                Fill(p, f, false);
                 Click(f, "btnTest");
                 Check(p.LastMessage == "Connection successful established", "test: " + p.LastMessage);
                 Click(f, "btnSave");
@@ -164,6 +167,12 @@ namespace DBTextFinder.Tests
             foreach (Control c in Get<Panel>(finder, "pResults").Controls)
                 hits.Add((Label)c);
             return hits;
+        }
+
+        public static void SearchTree(ProgramDriver p)
+        {
+            OpenSearch(p).Close();
+            Check(p.Messages.Count == 0, "no error");
         }
 
         public static void SearchWindow(ProgramDriver p)

@@ -24,7 +24,7 @@ namespace DBTextFinder.Tests
         }
 
         protected override string Conn { get { return Connection; } }
-        protected override string WrongConn { get { return Connection.Replace("dbtf_pw", "wrong"); } }
+        protected override string User { get { return "dbtf"; } }
         protected override string Schema { get { return "dbtf_my"; } }
         protected override string Description { get { return "MySQL connector"; } }
         protected override string N(string name) { return name; }

@@ -24,7 +24,7 @@ namespace DBTextFinder.Tests
         }
 
         protected override string Conn { get { return Connection; } }
-        protected override string WrongConn { get { return Connection.Replace("dbtf_ora_pw", "wrong"); } }
+        protected override string User { get { return "dbtf_ora"; } }
         protected override string Schema { get { return "DBTF_ORA"; } }
         protected override string Description { get { return "Oracle connector"; } }
         protected override string N(string name) { return name.ToUpper(); }

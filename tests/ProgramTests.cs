@@ -84,6 +84,7 @@ namespace DBTextFinder.Tests
         [Theory]
         [InlineData("MySQL connector|mydb|localhost|dbtf_my|dbtf|dbtf_pw", "DBTFMySqlConnector.DBTFMySqlConnector|localhost")]
         [InlineData("Oracle connector|oradb|localhost/dbtf_ora||dbtf_ora|dbtf_ora_pw", "DBTFOracleConnector.DBTFOracleConnector|localhost/dbtf_ora")]
+        [InlineData("Generic WCF connector|wcfdb|SqlServerService|dbtf_sql|" + SqlServerServiceTests.UserName + "|pw", "DBTFCommons.WCFClient.WCFGenericClient|SqlServerService")]
         public void ConnectionIsTestedSavedAndLoaded(string arg, string provider)
         {
             Run("Connections", arg);
@@ -113,6 +114,16 @@ namespace DBTextFinder.Tests
             OracleConnectorTests.Reset();
             AddConnection(ConfigFile, "oradb", OracleConnectorTests.Connection, "DBTFOracleConnector.DBTFOracleConnector|localhost/dbtf_ora");
             Run("SearchWindow", "oradb|TITLE");
+        }
+
+        [Fact]
+        public void SearchTreeOnAWcfConnection()
+        {
+            SqlServerServiceTests.Reset();
+            DBTFWinServiceSqlServer.SqlServerService service = new DBTFWinServiceSqlServer.SqlServerService();
+            string connection = service.ValidateConnectionOptions(SqlServerServiceTests.Typed(service)).StringConnection;
+            AddConnection(ConfigFile, "wcfdb", connection, "DBTFCommons.WCFClient.WCFGenericClient|SqlServerService");
+            Run("SearchTree", "wcfdb|title");
         }
 
         [Fact]

@@ -812,6 +812,9 @@ namespace DBTFWinServiceSqlServer
 
         public async Task SearchAsync(ConnectionData connection, string tables, string views, string procedures, string searchexpr, bool ignorecase)
         {
+            // Over WCF the hits go back through the duplex channel of the calling client.
+            if (OperationContext.Current != null)
+                Callback = OperationContext.Current.GetCallbackChannel<IDBTFSearchCallback>();
             _Results.Clear();
             using (SqlConnection dcon = new SqlConnection(ValidateUser(connection)))
             {

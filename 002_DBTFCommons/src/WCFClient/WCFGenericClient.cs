@@ -62,7 +62,13 @@ namespace DBTFCommons.WCFClient
             // Only WCF clients are closed. For other connectors, or null, nothing happens.
             WCFGenericClient connection = connector as WCFGenericClient;
             if (connection!= null)
-                connection.Close();
+            {
+                // Mono's net.tcp client waits out the close timeout for the end of the session,
+                // then throws, so the binding's closeTimeout is used and the channel is then
+                // dropped.
+                try { ((ICommunicationObject)connection).Close(connection.Endpoint.Binding.CloseTimeout); }
+                catch (TimeoutException) { connection.Abort(); }
+            }
         }
 
     }

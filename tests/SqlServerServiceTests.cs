@@ -1,0 +1,74 @@
+using DBTFCommons.Data;
+using DBTFWinServiceSqlServer;
+using Xunit;
+
+namespace DBTextFinder.Tests
+{
+    /// <summary>SqlServerService called directly, on its SQL Server stand-in over PostgreSQL (stubs/sqlserver.sql).</summary>
+    public class SqlServerServiceTests : ConnectorTests
+    {
+        /// <summary>The service uses the user name as an AES IV: 16 ASCII characters.</summary>
+        public const string UserName = "dbtf_sqlsrv_user";
+
+        internal static void Reset()
+        {
+            Db.Run("Oracle.DataAccess.Client", "data source=localhost/dbtf_sql;password=dbtf_sql_pw;User Id=dbtf_sql",
+                "drop schema if exists dbo cascade", "create schema dbo",
+                "create table dbo.notes (id integer primary key, title varchar(100), body text, qty integer)",
+                "insert into dbo.notes values (1,'Hello world','the quick fox',5),(2,'Another','nothing here',7),(3,'WORLD peace','fox again',9)",
+                "create view dbo.v_notes as select id, title from dbo.notes where title like '%world%'",
+                "create procedure dbo.p_greet(who text) language sql as $$\nselect 'hello ' || who\n  || ' world'\n$$",
+                "create function dbo.f_twice(x integer) returns integer language sql as $$ select x * 2 $$");
+        }
+
+        /// <summary>Options as a client types them.</summary>
+        internal static ConnectionOptions Typed(DBTFCommons.Interfaces.IDBTFConnection connector)
+        {
+            ConnectionOptions options = connector.GetConnectionOptions();
+            options.DataSource = "localhost";
+            options.InitialCatalog = "dbtf_sql";
+            options.UserName = UserName;
+            options.Password = "any password";
+            return options;
+        }
+
+        private readonly string conn;
+
+        public SqlServerServiceTests()
+        {
+            Reset();
+            Create(typeof(SqlServerService));
+            ConnectionOptions valid = connector.ValidateConnectionOptions(Typed(connector));
+            Assert.True(string.IsNullOrEmpty(valid.Error), valid.Error);
+            conn = valid.StringConnection;
+        }
+
+        protected override string Conn { get { return conn; } }
+        protected override string User { get { return UserName; } }
+        protected override string Schema { get { return "dbo"; } }
+        protected override string Description { get { return "SQL Server connector"; } }
+        protected override string ProviderName { get { return null; } }
+        protected override string N(string name) { return name; }
+
+        /// <summary>The service's config has a connection for each catalog it serves, and no other.</summary>
+        protected override void Spoil(ConnectionOptions options)
+        {
+            options.InitialCatalog = "no_such_catalog";
+        }
+
+        protected override object Scalar(string sql)
+        {
+            return Db.Run("Oracle.DataAccess.Client", "data source=localhost/dbtf_sql;password=dbtf_sql_pw;User Id=dbtf_sql", sql);
+        }
+
+        protected override string RoutineText(string name)
+        {
+            return (string)Scalar("select prosrc from pg_proc where proname = '" + name + "'");
+        }
+
+        protected override string ViewText(string name)
+        {
+            return (string)Scalar("select definition from pg_views where viewname = '" + name + "'");
+        }
+    }
+}
