@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -6,9 +7,14 @@ using Xunit;
 namespace DBTextFinder.Tests
 {
     /// <summary>The program's jobs, run as a user runs them, under Xvfb.</summary>
-    public class ProgramTests
+    public class ProgramTests : IDisposable
     {
         private readonly string folder = ProgramDriver.NewFolder();
+
+        public void Dispose()
+        {
+            try { Directory.Delete(folder, true); } catch (IOException) { }
+        }
 
         private string ConfigFile
         {
