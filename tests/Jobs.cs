@@ -51,6 +51,8 @@ namespace DBTextFinder.Tests
 
         private static void PickFile(ProgramDriver p, string file)
         {
+            // The user's folder: Mono's dialog would open in the last one it saved, maybe gone.
+            Get<OpenFileDialog>(p.Main, "OFDlg").InitialDirectory = p.Arg;
             p.When("DialogForm", f =>
             {
                 OpenFileDialog dlg = Get<OpenFileDialog>(p.Main, "OFDlg");
