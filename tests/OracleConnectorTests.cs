@@ -1,7 +1,7 @@
 namespace DBTextFinder.Tests
 {
     /// <summary>The Oracle connector against its stand-in over PostgreSQL (stubs/oracle.sql).</summary>
-    public class OracleConnectorTests : ConnectorTests
+    public class OracleConnectorTests : PostgresConnectorTests
     {
         public const string Invariant = "Oracle.DataAccess.Client";
         public const string Connection = "data source=localhost/dbtf_ora;password=dbtf_ora_pw;User Id=dbtf_ora";
@@ -28,16 +28,6 @@ namespace DBTextFinder.Tests
         protected override string Schema { get { return "DBTF_ORA"; } }
         protected override string Description { get { return "Oracle connector"; } }
         protected override string N(string name) { return name.ToUpper(); }
-        protected override object Scalar(string sql) { return Db.Run(Invariant, Conn, sql); }
-
-        protected override string RoutineText(string name)
-        {
-            return (string)Scalar("select prosrc from pg_proc where proname = '" + name + "'");
-        }
-
-        protected override string ViewText(string name)
-        {
-            return (string)Scalar("select definition from pg_views where viewname = '" + name + "'");
-        }
+        protected override string Database { get { return Connection; } }
     }
 }

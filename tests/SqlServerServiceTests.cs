@@ -5,14 +5,17 @@ using Xunit;
 namespace DBTextFinder.Tests
 {
     /// <summary>SqlServerService called directly, on its SQL Server stand-in over PostgreSQL (stubs/sqlserver.sql).</summary>
-    public class SqlServerServiceTests : ConnectorTests
+    public class SqlServerServiceTests : PostgresConnectorTests
     {
         /// <summary>The service uses the user name as an AES IV: 16 ASCII characters.</summary>
         public const string UserName = "dbtf_sqlsrv_user";
 
+        /// <summary>The stand-in's PostgreSQL database, as the Oracle stand-in takes it.</summary>
+        private const string PgDatabase = "data source=localhost/dbtf_sql;password=dbtf_sql_pw;User Id=dbtf_sql";
+
         internal static void Reset()
         {
-            Db.Run("Oracle.DataAccess.Client", "data source=localhost/dbtf_sql;password=dbtf_sql_pw;User Id=dbtf_sql",
+            Db.Run(OracleConnectorTests.Invariant, PgDatabase,
                 "drop schema if exists dbo cascade", "create schema dbo",
                 "create table dbo.notes (id integer primary key, title varchar(100), body text, qty integer)",
                 "insert into dbo.notes values (1,'Hello world','the quick fox',5),(2,'Another','nothing here',7),(3,'WORLD peace','fox again',9)",
@@ -56,19 +59,6 @@ namespace DBTextFinder.Tests
             options.InitialCatalog = "no_such_catalog";
         }
 
-        protected override object Scalar(string sql)
-        {
-            return Db.Run("Oracle.DataAccess.Client", "data source=localhost/dbtf_sql;password=dbtf_sql_pw;User Id=dbtf_sql", sql);
-        }
-
-        protected override string RoutineText(string name)
-        {
-            return (string)Scalar("select prosrc from pg_proc where proname = '" + name + "'");
-        }
-
-        protected override string ViewText(string name)
-        {
-            return (string)Scalar("select definition from pg_views where viewname = '" + name + "'");
-        }
+        protected override string Database { get { return PgDatabase; } }
     }
 }
