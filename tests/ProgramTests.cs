@@ -93,6 +93,8 @@ namespace DBTextFinder.Tests
         [InlineData("Generic WCF connector|wcfdb|SqlServerService|dbtf_sql|" + SqlServerServiceTests.UserName + "|pw", "DBTFCommons.WCFClient.WCFGenericClient|SqlServerService")]
         public void ConnectionIsTestedSavedAndLoaded(string arg, string provider)
         {
+            if (provider.StartsWith("DBTFMySqlConnector."))
+                MySqlConnectorTests.Reset();
             Run("Connections", arg);
             // Mono's RefreshSection does nothing: the saved connection is listed from the next start.
             Run("LoadConnection", arg);
