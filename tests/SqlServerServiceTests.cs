@@ -15,13 +15,7 @@ namespace DBTextFinder.Tests
 
         internal static void Reset()
         {
-            Db.Run(OracleConnectorTests.Invariant, PgDatabase,
-                "drop schema if exists dbo cascade", "create schema dbo",
-                "create table dbo.notes (id integer primary key, title varchar(100), body text, qty integer)",
-                "insert into dbo.notes values (1,'Hello world','the quick fox',5),(2,'Another','nothing here',7),(3,'WORLD peace','fox again',9)",
-                "create view dbo.v_notes as select id, title from dbo.notes where title like '%world%'",
-                "create procedure dbo.p_greet(who text) language sql as $$\nselect 'hello ' || who\n  || ' world'\n$$",
-                "create function dbo.f_twice(x integer) returns integer language sql as $$ select x * 2 $$");
+            Reset(PgDatabase, "dbo");
         }
 
         /// <summary>Options as a client types them.</summary>
