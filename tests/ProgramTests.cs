@@ -90,7 +90,7 @@ namespace DBTextFinder.Tests
         [Theory]
         [InlineData("MySQL connector|mydb|localhost|dbtf_my|dbtf|dbtf_pw", "DBTFMySqlConnector.DBTFMySqlConnector|localhost")]
         [InlineData("Oracle connector|oradb|localhost/dbtf_ora||dbtf_ora|dbtf_ora_pw", "DBTFOracleConnector.DBTFOracleConnector|localhost/dbtf_ora")]
-        [InlineData("Generic WCF connector|wcfdb|SqlServerService|dbtf_sql|" + SqlServerServiceTests.UserName + "|pw", "DBTFCommons.WCFClient.WCFGenericClient|SqlServerService")]
+        [InlineData("Generic WCF connector|wcfdb|SqlServerService|dbtf_sql|" + SqlServerServiceTests.UserName + "|" + SqlServerServiceTests.Password, "DBTFCommons.WCFClient.WCFGenericClient|SqlServerService")]
         public void ConnectionIsTestedSavedAndLoaded(string arg, string provider)
         {
             if (provider.StartsWith("DBTFMySqlConnector."))

@@ -34,12 +34,12 @@ namespace DBTFWinServiceSqlServer
         private string Encrypt(string plainText, string PasswordHash, string SaltKey, string VIKey)
         {
             byte[] PlainTextBytes = Encoding.UTF8.GetBytes(plainText);
-            Rfc2898DeriveBytes password = new Rfc2898DeriveBytes(PasswordHash, Encoding.ASCII.GetBytes(SaltKey));
+            Rfc2898DeriveBytes password = new Rfc2898DeriveBytes(PasswordHash, Encoding.ASCII.GetBytes(SaltKey.PadRight(8)));
             byte[] keyBytes = password.GetBytes(32);
             RijndaelManaged SymmetricKey = new RijndaelManaged();
             SymmetricKey.Mode = CipherMode.CBC;
             SymmetricKey.Padding = PaddingMode.Zeros;
-            ICryptoTransform Encryptor = SymmetricKey.CreateEncryptor(keyBytes, Encoding.ASCII.GetBytes(VIKey));
+            ICryptoTransform Encryptor = SymmetricKey.CreateEncryptor(keyBytes, Encoding.ASCII.GetBytes(VIKey.PadRight(16).Substring(0, 16)));
             byte[] encryptedBytes;
             using (MemoryStream MemStream = new MemoryStream())
             {
@@ -58,12 +58,12 @@ namespace DBTFWinServiceSqlServer
         public static string Decrypt(string encryptedText, string PasswordHash, string SaltKey, string VIKey)
         {
             byte[] encryptedBytes = Convert.FromBase64String(encryptedText);
-            Rfc2898DeriveBytes password = new Rfc2898DeriveBytes(PasswordHash, Encoding.ASCII.GetBytes(SaltKey));
+            Rfc2898DeriveBytes password = new Rfc2898DeriveBytes(PasswordHash, Encoding.ASCII.GetBytes(SaltKey.PadRight(8)));
             byte[] keyBytes = password.GetBytes(32);
             RijndaelManaged SymmetricKey = new RijndaelManaged();
             SymmetricKey.Mode = CipherMode.CBC;
             SymmetricKey.Padding = PaddingMode.None;
-            ICryptoTransform Decryptor = SymmetricKey.CreateDecryptor(keyBytes, Encoding.ASCII.GetBytes(VIKey));
+            ICryptoTransform Decryptor = SymmetricKey.CreateDecryptor(keyBytes, Encoding.ASCII.GetBytes(VIKey.PadRight(16).Substring(0, 16)));
             MemoryStream memoryStream = new MemoryStream(encryptedBytes);
             CryptoStream cryptoStream = new CryptoStream(memoryStream, Decryptor, CryptoStreamMode.Read);
             byte[] plainTextBytes = new byte[encryptedBytes.Length];
@@ -78,7 +78,8 @@ namespace DBTFWinServiceSqlServer
             ConnectionOptions conopt = ParseConnectionString(cdata.StringConnection);
             string encpassword = Encrypt(conopt.Password, Resources.DESCRIPTION, conopt.InitialCatalog, conopt.UserName);
             string encuser = Encrypt(conopt.UserName, Resources.DESCRIPTION, conopt.InitialCatalog, Resources.ERR_NOTALLOWED);
-            if (string.Compare(encuser, encuser, true) != 0 && string.Compare(encpassword, encpassword, true) != 0)
+            SqlConnectionStringBuilder stored = new SqlConnectionStringBuilder(System.Configuration.ConfigurationManager.ConnectionStrings[conopt.InitialCatalog].ConnectionString);
+            if (string.Compare(encuser, Encrypt(stored.UserID, Resources.DESCRIPTION, conopt.InitialCatalog, Resources.ERR_NOTALLOWED)) != 0 || string.Compare(encpassword, Encrypt(stored.Password, Resources.DESCRIPTION, conopt.InitialCatalog, conopt.UserName)) != 0)
             {
                 throw new Exception(Resources.ERR_NOTALLOWED);
             }
@@ -142,11 +143,12 @@ namespace DBTFWinServiceSqlServer
             sb.InitialCatalog = conntest.InitialCatalog;
             try
             {
-                if (string.Compare(conntest.UserName, conntest.UserName, true) != 0 && string.Compare(conntest.Password, conntest.Password, true) != 0)
+                string strcon = System.Configuration.ConfigurationManager.ConnectionStrings[conntest.InitialCatalog].ConnectionString;
+                SqlConnectionStringBuilder stored = new SqlConnectionStringBuilder(strcon);
+                if (string.Compare(conntest.UserName, stored.UserID) != 0 || string.Compare(conntest.Password, stored.Password) != 0)
                 {
                     throw new Exception(Resources.ERR_NOTALLOWED);
                 }
-                string strcon = System.Configuration.ConfigurationManager.ConnectionStrings[conntest.InitialCatalog].ConnectionString;
                 using (SqlConnection cntest = new SqlConnection(strcon))
                 {
                     cntest.Open();
@@ -573,7 +575,7 @@ namespace DBTFWinServiceSqlServer
         {
             Regex regsearch = ignorecase ? new Regex(searchexpr, RegexOptions.IgnoreCase) : new Regex(searchexpr);
             string[] vps = procs.Split(',');
-            using (SqlCommand cmd = new SqlCommand("select routine_name, routine_definition from [INFORMATION_SCHEMA].[ROUTINES] p where p.routine_schema = @Schema and p.routine_name = @Proc order by 1", con))
+            using (SqlCommand cmd = new SqlCommand("select routine_name, object_definition(object_id(quotename(@Schema) + '.' + quotename(@Proc))) as routine_definition from [INFORMATION_SCHEMA].[ROUTINES] p where p.routine_schema = @Schema and p.routine_name = @Proc order by 1", con))
             {
                 SqlParameter schema = cmd.Parameters.Add("@Schema", SqlDbType.NVarChar);
                 SqlParameter proc = cmd.Parameters.Add("@Proc", SqlDbType.NVarChar);
@@ -619,7 +621,7 @@ namespace DBTFWinServiceSqlServer
         {
             Regex regsearch = ignorecase ? new Regex(searchexpr, RegexOptions.IgnoreCase) : new Regex(searchexpr);
             string[] vps = procs.Split(',');
-            using (SqlCommand cmd = new SqlCommand("select routine_name, routine_definition from [INFORMATION_SCHEMA].[ROUTINES] p where p.routine_schema = @Schema and p.routine_name = @Proc order by 1", con))
+            using (SqlCommand cmd = new SqlCommand("select routine_name, object_definition(object_id(quotename(@Schema) + '.' + quotename(@Proc))) as routine_definition from [INFORMATION_SCHEMA].[ROUTINES] p where p.routine_schema = @Schema and p.routine_name = @Proc order by 1", con))
             {
                 SqlParameter schema = cmd.Parameters.Add("@Schema", SqlDbType.NVarChar);
                 SqlParameter proc = cmd.Parameters.Add("@Proc", SqlDbType.NVarChar);
@@ -798,7 +800,7 @@ namespace DBTFWinServiceSqlServer
                         SearchViews(dcon, views, searchexpr, ignorecase);
                     }
                 }
-                catch { /* Erros não esperados. Realmente deve ignorar. */ }
+                catch { /* Erros não esperados: chegam a quem chamou. */ throw; }
                 finally
                 {
                     if ((dcon.State & ConnectionState.Open) == ConnectionState.Open)
@@ -835,9 +837,10 @@ namespace DBTFWinServiceSqlServer
                         sucs = await SearchViewsAsync(dcon, views, searchexpr, ignorecase);
                     }
                 }
-                catch (Exception exp) /* Erros não esperados. */
+                catch (Exception exp) /* Erros não esperados: chegam a quem chamou, sem o fim da busca. */
                 {
                     string msg = exp.Message;
+                    throw;
                 }
                 finally
                 {
@@ -924,11 +927,11 @@ namespace DBTFWinServiceSqlServer
                     Regex regreplace = ignorecase ? new Regex(searchexpr, RegexOptions.IgnoreCase) : new Regex(searchexpr);
                     Regex regproc = new Regex(@"CREATE\s+(PROCEDURE|FUNCTION|TRIGGER)\s+", RegexOptions.IgnoreCase);
                     result.ProcedureCode = regproc.Replace(result.ProcedureCode, @"ALTER $1 ", 1);
-                    foreach (ProcMatch match in result.Matches)
+                    foreach (ProcMatch match in result.Matches.OrderByDescending(m => m.Index))
                     {
                         if (match.Selected)
                         {
-                            result.ProcedureCode = regreplace.Replace(result.ProcedureCode, match.ReplaceEx, 1, match.Index - 1);
+                            result.ProcedureCode = regreplace.Replace(result.ProcedureCode, match.ReplaceEx, 1, Math.Max(0, match.Index - 1));
                         }
                     }
                     SqlCommand cmd = new SqlCommand(result.ProcedureCode, con);
@@ -954,11 +957,11 @@ namespace DBTFWinServiceSqlServer
                     Regex regreplace = ignorecase ? new Regex(searchexpr, RegexOptions.IgnoreCase) : new Regex(searchexpr);
                     Regex regproc = new Regex(@"CREATE\s+VIEW\s+", RegexOptions.IgnoreCase);
                     result.ProcedureCode = regproc.Replace(result.ProcedureCode, @"ALTER VIEW ", 1);
-                    foreach (ProcMatch match in result.Matches)
+                    foreach (ProcMatch match in result.Matches.OrderByDescending(m => m.Index))
                     {
                         if (match.Selected)
                         {
-                            result.ProcedureCode = regreplace.Replace(result.ProcedureCode, match.ReplaceEx, 1, match.Index - 1);
+                            result.ProcedureCode = regreplace.Replace(result.ProcedureCode, match.ReplaceEx, 1, Math.Max(0, match.Index - 1));
                         }
                     }
                     SqlCommand cmd = new SqlCommand(result.ProcedureCode, con);
@@ -1052,7 +1055,7 @@ namespace DBTFWinServiceSqlServer
                 try
                 {
                     con.Open();
-                    Regex regproc = new Regex("(?:create|alter)\\s+(procedure|function|trigger)\\s+\\[?" + Regex.Escape(result.Schema ?? "") + "\\]?.\\[?" + Regex.Escape(result.Name ?? "") + "\\]?", RegexOptions.IgnoreCase);
+                    Regex regproc = new Regex("(?:create|alter)\\s+(procedure|function|trigger)\\s+(?:\\[?" + Regex.Escape(result.Schema ?? "") + "\\]?\\.)?\\[?" + Regex.Escape(result.Name ?? "") + "\\]?", RegexOptions.IgnoreCase);
                     Match m = regproc.Match(result.ProcedureCode);
                     string strtemp = m.Result(@"drop $1 ");
                     SqlCommand cmd = new SqlCommand(strtemp + QuoteName(result.Schema) + "." + QuoteName(result.Name), con);

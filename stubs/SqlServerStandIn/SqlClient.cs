@@ -25,7 +25,9 @@ namespace System.Data.SqlClient
                 Host = source[0],
                 Database = sql.InitialCatalog,
                 Username = sql.UserID,
-                Password = sql.Password
+                Password = sql.Password,
+                // Where stubs/sqlserver.sql puts OBJECT_DEFINITION and its kin.
+                SearchPath = "\"$user\",public,\"INFORMATION_SCHEMA\""
             };
             if (source.Length > 1)
                 pg.Port = int.Parse(source[1]);
