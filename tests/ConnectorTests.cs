@@ -121,6 +121,14 @@ namespace DBTextFinder.Tests
         }
 
         [Fact]
+        public void SearchErrorsReachTheCaller()
+        {
+            Assert.Throws<System.ArgumentException>(() => connector.Search(Data(), Q("notes"), "", "", "(", true));
+            Assert.Throws<System.ArgumentException>(() => connector.SearchAsync(Data(), Q("notes"), "", "", "(", true).GetAwaiter().GetResult());
+            Assert.Empty(callback.Results);
+        }
+
+        [Fact]
         public void ReplaceRewritesRowProcedureAndView()
         {
             ObjectResult[] hits = SearchAll("world", true);

@@ -1,3 +1,6 @@
+using DBTFCommons.Data;
+using Xunit;
+
 namespace DBTextFinder.Tests
 {
     /// <summary>The MySQL connector against MariaDB.</summary>
@@ -33,6 +36,26 @@ namespace DBTextFinder.Tests
         protected override string RoutineText(string name)
         {
             return (string)Scalar("select routine_definition from information_schema.routines where routine_schema = 'dbtf_my' and routine_name = '" + name + "'");
+        }
+
+        [Fact]
+        public void ReplacesSeveralMatchesAndKeepsARoutineThatFails()
+        {
+            ObjectResult[] hits = SearchAll("%\\w*", false);
+            ProcResult view = Db.Find<ProcResult>(hits, "v_notes");
+            foreach (ProcMatch m in view.Matches)
+            {
+                m.Selected = true;
+                m.ReplaceEx = "";
+            }
+            connector.Replace(Data(), view, "%\\w*", false);
+            Assert.Contains("like ''", ViewText("v_notes"));
+
+            ProcResult proc = Db.Find<ProcResult>(SearchAll("world", false), "p_greet");
+            proc.Matches[0].Selected = true;
+            proc.Matches[0].ReplaceEx = "'";
+            Assert.ThrowsAny<System.Exception>(() => connector.Replace(Data(), proc, "world", false));
+            Assert.Contains("hello world", RoutineText("p_greet"));
         }
 
         protected override string ViewText(string name)

@@ -64,7 +64,8 @@ namespace DBTFMySqlConnector
             string[] pairs = strconn.Split(';');
             string[] parts;
             foreach (string pair in pairs) {
-                parts = pair.Split('=');
+                // Only the first '=' separates, so a password may hold '='.
+                parts = pair.Split(new[] { '=' }, 2);
                 
                 switch (parts[0].ToLower ()) {
                     case "database":
@@ -356,8 +357,8 @@ namespace DBTFMySqlConnector
                                     cl.Value = r[cl.Name].ToString();
                                 }
                                 if (foundmatch) {
-                                    // The field lists handed over here are the ones that the next
-                                    // row overwrites.
+                                    // TableResult copies the fields, so the next row does not
+                                    // change this result.
                                     TableResult res = new TableResult(cols_txt, cols_key, cols_oth) { Name = sch[1], Schema = sch[0] };
                                     _Results.Add(res);
                                 }
@@ -510,6 +511,8 @@ namespace DBTFMySqlConnector
                         SearchViews(con, views, searchexpr, ignorecase);
                     }
                 } catch {
+                    // A failed search reaches the caller instead of partial results.
+                    throw;
                 } finally {
                     if ((con.State & System.Data.ConnectionState.Open) == System.Data.ConnectionState.Open) {
                         con.Close();
@@ -745,13 +748,15 @@ namespace DBTFMySqlConnector
                         await SearchViewsAsync(con, views, searchexpr, ignorecase);
                     }
                 } catch (Exception er) {
+                    // A failed search reaches the caller, and the callback gets no end signal.
                     string s = er.Message;
+                    throw;
                 } finally {
                     if ((con.State & ConnectionState.Open) == ConnectionState.Open)
                         con.Close();
                 }
-                // A null result tells the callback the search is over. It is sent after errors and
-                // early stops as well.
+                // A null result tells the callback the search is over. It is sent after early
+                // stops as well.
                 if (Callback != null) {
                     Callback.SearchResult(null);
                 }
@@ -814,8 +819,9 @@ namespace DBTFMySqlConnector
         }
 
         private void ReplaceInProc(ConnectionData connection, ProcResult result, string searchexpr, bool ignorecase) {
-            // The routine is dropped on its own connection before the new text runs. Nothing
-            // re-creates it if running the new text fails.
+            // The routine is dropped on its own connection before the new text runs. If the
+            // replacement or the new text fails, the old text creates it again.
+            string code = result.ProcedureCode;
             DeleteProcedure(connection, result);
             DbProviderFactory factory = DbProviderFactories.GetFactory("MySql.Data.MySqlClient");
             using (DbConnection con = factory.CreateConnection()) {
@@ -824,12 +830,12 @@ namespace DBTFMySqlConnector
                     con.Open();
                     DbCommand command = con.CreateCommand();
                     Regex rx = ignorecase ? new Regex(searchexpr, RegexOptions.IgnoreCase) : new Regex(searchexpr);
-                    foreach (ProcMatch m in result.Matches) {
+                    // Each selected match is replaced once, with the search starting at its recorded
+                    // position; the last comes first, as a replacement of a different length moves
+                    // the text that comes after it.
+                    foreach (ProcMatch m in result.Matches.OrderByDescending(x => x.Index)) {
                         if (m.Selected) {
-                            // Each selected match is replaced once, with the search starting at
-                            // its recorded position. A replacement of a different length moves the
-                            // text that comes after it.
-                            result.ProcedureCode = rx.Replace(result.ProcedureCode, m.ReplaceEx, 1, m.Index - 1);
+                            result.ProcedureCode = rx.Replace(result.ProcedureCode, m.ReplaceEx, 1, Math.Max(0, m.Index - 1));
                         }
                     }
                     // The whole text, CREATE header included, runs as one statement that creates
@@ -837,6 +843,12 @@ namespace DBTFMySqlConnector
                     command.CommandText = result.ProcedureCode;
                     command.Parameters.Clear();
                     command.ExecuteNonQuery();
+                } catch {
+                    result.ProcedureCode = code;
+                    DbCommand restore = con.CreateCommand();
+                    restore.CommandText = code;
+                    restore.ExecuteNonQuery();
+                    throw;
                 } finally {
                     if ((con.State & System.Data.ConnectionState.Open) == System.Data.ConnectionState.Open) {
                         con.Close();
@@ -856,9 +868,10 @@ namespace DBTFMySqlConnector
                     // Only the first CREATE VIEW is turned into ALTER VIEW, so the view is
                     // redefined in place rather than dropped.
                     result.ProcedureCode = txrx.Replace(result.ProcedureCode, "ALTER VIEW ", 1);
-                    foreach (ProcMatch m in result.Matches) {
+                    // The last match first, so the stored positions of the others still hold.
+                    foreach (ProcMatch m in result.Matches.OrderByDescending(x => x.Index)) {
                         if (m.Selected) {
-                            result.ProcedureCode = rx.Replace(result.ProcedureCode, m.ReplaceEx, 1, m.Index - 1);
+                            result.ProcedureCode = rx.Replace(result.ProcedureCode, m.ReplaceEx, 1, Math.Max(0, m.Index - 1));
                         }
                     }
                     DbCommand cmd = con.CreateCommand();
