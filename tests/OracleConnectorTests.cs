@@ -1,3 +1,6 @@
+using DBTFCommons.Data;
+using Xunit;
+
 namespace DBTextFinder.Tests
 {
     /// <summary>The Oracle connector against its stand-in over PostgreSQL (stubs/oracle.sql).</summary>
@@ -23,5 +26,18 @@ namespace DBTextFinder.Tests
         protected override string Description { get { return "Oracle connector"; } }
         protected override string N(string name) { return name.ToUpper(); }
         protected override string Database { get { return Connection; } }
+
+        [Fact]
+        public void ReplacesAMatchAtTheStart()
+        {
+            ProcResult proc = Db.Find<ProcResult>(SearchAll("create|world", true), "P_GREET");
+            Assert.Equal(0, proc.Matches[0].Index);
+            proc.Matches[0].Selected = true;
+            proc.Matches[0].ReplaceEx = "create";
+            proc.Matches[1].Selected = true;
+            proc.Matches[1].ReplaceEx = "earth";
+            connector.Replace(Data(), proc, "create|world", true);
+            Assert.Contains("earth", RoutineText("p_greet"));
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Data.Common;
 using System.Text.RegularExpressions;
@@ -864,7 +865,8 @@ namespace DBTFOracleConnector
                         SearchViews(con, views, searchexpr, ignorecase);
                     }
                 }
-                catch { }
+                // A failed search reaches the caller instead of partial results.
+                catch { throw; }
                 finally
                 {
                     if ((con.State & ConnectionState.Open) == ConnectionState.Open)
@@ -905,7 +907,8 @@ namespace DBTFOracleConnector
                         await SearchViewsAsync(con, views, searchexpr, ignorecase);
                     }
                 }
-                catch (Exception er) { string msg = er.Message; }
+                // A failed search reaches the caller, without the end signal below.
+                catch (Exception er) { string msg = er.Message; throw; }
                 finally
                 {
                     if ((con.State & ConnectionState.Open) == ConnectionState.Open)
@@ -914,7 +917,7 @@ namespace DBTFOracleConnector
                     }
                 }
                 // A null result is sent to the callback after the connection has been closed,
-                // marking the end of the search, whether it finished, stopped or failed.
+                // marking the end of the search, whether it finished or stopped.
                 if (this.Callback != null)
                 {
                     this.Callback.SearchResult(null);
@@ -1011,13 +1014,15 @@ namespace DBTFOracleConnector
 
                     Regex rexpr = ignorecase ? new Regex(searchexpr, RegexOptions.IgnoreCase) : new Regex(searchexpr);
                     
-                    foreach(ProcMatch m in result.Matches)
+                    // The last match comes first, so a replacement of another length does not move
+                    // the ones before it.
+                    foreach(ProcMatch m in result.Matches.OrderByDescending(x => x.Index))
                     {
                         if (m.Selected)
                         {
                             // The text keeps its line breaks, so each stored offset still points
-                            // at its match; the scan starts just before it.
-                            result.ProcedureCode = rexpr.Replace(result.ProcedureCode, m.ReplaceEx, 1, m.Index - 1);
+                            // at its match; the scan starts just before it, or at 0.
+                            result.ProcedureCode = rexpr.Replace(result.ProcedureCode, m.ReplaceEx, 1, Math.Max(0, m.Index - 1));
                         }
                     }
                     // The rewritten code is sent back as one CREATE OR REPLACE statement; DDL
@@ -1049,14 +1054,13 @@ namespace DBTFOracleConnector
 
                     Regex rexpr = ignorecase ? new Regex(searchexpr, RegexOptions.IgnoreCase) : new Regex(searchexpr);
 
-                    foreach (ProcMatch m in result.Matches)
+                    foreach (ProcMatch m in result.Matches.OrderByDescending(x => x.Index))
                     {
                         if (m.Selected)
                         {
-                            // Unlike procedure code, view text keeps its line breaks; each
-                            // replacement is limited to one match found from just before the
-                            // stored offset.
-                            result.ProcedureCode = rexpr.Replace(result.ProcedureCode, m.ReplaceEx, 1, m.Index - 1);
+                            // As in procedure code, the last match comes first; each replacement
+                            // is limited to one match found from just before the stored offset.
+                            result.ProcedureCode = rexpr.Replace(result.ProcedureCode, m.ReplaceEx, 1, Math.Max(0, m.Index - 1));
                         }
                     }
                     DbCommand comm = con.CreateCommand();
@@ -1165,7 +1169,7 @@ namespace DBTFOracleConnector
                 {
                     con.Open();
 
-                    string query = "select distinct type from all_source where owner = :Schema and name=:Proc";
+                    string query = "select distinct type from all_source where owner = :Schema and name=:Proc order by type";
 
                     DbCommand comm = con.CreateCommand();
                     comm.CommandText = query;
@@ -1183,8 +1187,9 @@ namespace DBTFOracleConnector
                     comm.Parameters.Add(prmt);
 
                     // all_source can hold several types for one name, such as a package and its
-                    // body; ExecuteScalar keeps only the first row, and that type is used for the
-                    // DROP. If no row comes back, ToString on null throws.
+                    // body; ExecuteScalar keeps the first in order, the package before its body,
+                    // and that type is used for the DROP, so a package goes whole. If no row comes
+                    // back, ToString on null throws.
                     query = comm.ExecuteScalar().ToString();
                     comm.Parameters.Clear();
 
