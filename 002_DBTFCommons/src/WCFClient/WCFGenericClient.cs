@@ -65,9 +65,9 @@ namespace DBTFCommons.WCFClient
             {
                 // Mono's net.tcp client waits out the close timeout for the end of the session,
                 // then throws, so the binding's closeTimeout is used and the channel is then
-                // dropped.
+                // dropped; so is a faulted one, which cannot close.
                 try { ((ICommunicationObject)connection).Close(connection.Endpoint.Binding.CloseTimeout); }
-                catch (TimeoutException) { connection.Abort(); }
+                catch (Exception e) when (e is TimeoutException || e is CommunicationException) { connection.Abort(); }
             }
         }
 
@@ -252,13 +252,12 @@ namespace DBTFCommons.WCFClient
         /// </summary>
         /// <param name="conntest"></param>
         /// <returns></returns>
-        public Task<ConnectionOptions> ValidateConnectionOptionsAsync(ConnectionOptions conntest)
+        public async Task<ConnectionOptions> ValidateConnectionOptionsAsync(ConnectionOptions conntest)
         {
-            Task<ConnectionOptions> retval = Channel.ValidateConnectionOptionsAsync(conntest);
-            // Reading Result blocks until the call finishes, so this method runs synchronously
-            // before it returns the completed task. A fault in the service surfaces here as an
-            // AggregateException.
-            retval.Result.ProviderName = GetType().ToString();
+            // The reply is awaited, so the caller is not blocked, and a fault in the service
+            // reaches it as itself.
+            ConnectionOptions retval = await Channel.ValidateConnectionOptionsAsync(conntest);
+            retval.ProviderName = GetType().ToString();
             return retval;
         }
 
