@@ -73,6 +73,13 @@ namespace DBTextFinder.Tests
             Check(Loaded(p).Count == 2, "nothing more loaded");
         }
 
+        public static void InstallWithoutModules(ProgramDriver p)
+        {
+            Check(Loaded(p).Count == 0 && p.Messages.Count == 0, "started without modules: " + p.LastMessage);
+            PickFile(p, p.Arg + "/DBTFOracleConnector.dll");
+            Check(p.LastMessage == "Connector installed successfuly" && Loaded(p).Count == 1, "installed: " + p.LastMessage);
+        }
+
         public static void ManageConnectors(ProgramDriver p)
         {
             p.When("FConnectorManager", f =>
@@ -135,6 +142,25 @@ namespace DBTextFinder.Tests
             Click(p.Main, "OpConnections");
         }
 
+        /// <summary>Loads "broken", whose string does not parse, then "mydb", saves it on another data source, then picks a new one.</summary>
+        public static void EditConnection(ProgramDriver p)
+        {
+            p.When("DlgSetupConnection", f =>
+            {
+                ComboBox saved = Get<ComboBox>(f, "cbConnections");
+                saved.SelectedItem = "broken";
+                Check(p.Messages.Count == 1, "the parse error shown");
+                saved.SelectedItem = "mydb";
+                Get<TextBox>(f, "txtDataSource").Text = "127.0.0.1";
+                Click(f, "btnSave");
+                Check(p.LastMessage == "Connection saved", "save: " + p.LastMessage);
+                saved.SelectedIndex = 0;
+                Check(Get<ComboBox>(f, "cbConnector").Enabled, "a connector can be picked for a new connection");
+                f.Close();
+            });
+            Click(p.Main, "OpConnections");
+        }
+
         /// <summary>Opens a search window on the connection that Arg names ("name|text column") and checks notes, p_greet and v_notes.</summary>
         private static Form OpenSearch(ProgramDriver p)
         {
@@ -186,6 +212,19 @@ namespace DBTextFinder.Tests
             Check(Search(finder, "world", true).Count == 1, "cancelled after the first hit");
         }
 
+        /// <summary>Unchecks tables, switches to the connection "mydb2", then searches with an invalid expression.</summary>
+        public static void SearchWindowRecovers(ProgramDriver p)
+        {
+            Form finder = OpenSearch(p);
+            Get<CheckBox>(finder, "checkTables").Checked = false;
+            Get<ComboBox>(finder, "cbConnections").SelectedItem = "mydb2";
+            TreeView tree = Get<TreeView>(finder, "TVElements");
+            Check(tree.Nodes.Count == 3, "each group listed once: " + tree.Nodes.Count);
+            tree.Nodes[0].Nodes[0].Nodes[0].Checked = true;
+            Check(Search(finder, "(", false).Count == 0 && p.Messages.Count == 1, "the error shown: " + p.LastMessage);
+            Check(Get<Button>(finder, "btnSearch").Enabled, "search enabled again");
+        }
+
         /// <summary>Clicks the hit whose result has this name (and, for a row, this first key value).</summary>
         private static Control Open(Form finder, string name, string key = null)
         {
@@ -235,6 +274,7 @@ namespace DBTextFinder.Tests
             Form finder = OpenSearch(p);
             int hits = Search(finder, "world", true).Count;
             Click(Open(finder, "notes", "3"), "btnDelete");
+            Check(p.Messages[p.Messages.Count - 2] == "Do you want to delete the selected record?", "asked: " + p.Messages[p.Messages.Count - 2]);
             Check(p.LastMessage == "Deleted" && Hits(finder).Count == hits - 1, "row deleted: " + p.LastMessage);
             Click(Open(finder, "v_notes"), "btnDrop");
             Check(p.LastMessage == "{0} procedures has been dropped" && Hits(finder).Count == hits - 2, "view dropped: " + p.LastMessage);

@@ -80,6 +80,21 @@ namespace DBTextFinder.Tests
         }
 
         [Fact]
+        public void InstallIntoAConfigWithoutModules()
+        {
+            string source = Path.Combine(folder, "source");
+            Directory.CreateDirectory(source);
+            File.Move(Path.Combine(folder, "DBTFOracleConnector.dll"), Path.Combine(source, "DBTFOracleConnector.dll"));
+            XDocument config = Config;
+            config.Root.Element("configSections").Remove();
+            config.Root.Element("Modules").Remove();
+            config.Save(ConfigFile);
+
+            Run("InstallWithoutModules", source);
+            Assert.Equal("true", ((string)Module(Config, "DBTFOracleConnector.dll").Element("assembly").Attribute("active")).ToLower());
+        }
+
+        [Fact]
         public void ManagedConnectorStaysUnloaded()
         {
             Run("ManageConnectors");
@@ -103,6 +118,16 @@ namespace DBTextFinder.Tests
             Assert.Equal(provider, (string)saved.Attribute("providerName"));
         }
 
+        [Fact]
+        public void EditedConnectionKeepsItsNewDataSource()
+        {
+            MySqlConnection();
+            AddConnection(ConfigFile, "broken", "server", "DBTFMySqlConnector.DBTFMySqlConnector|localhost");
+            Run("EditConnection");
+            XElement saved = Config.Root.Element("connectionStrings").Elements("add").Single(a => (string)a.Attribute("name") == "mydb");
+            Assert.Equal("DBTFMySqlConnector.DBTFMySqlConnector|127.0.0.1", (string)saved.Attribute("providerName"));
+        }
+
         private void MySqlConnection()
         {
             MySqlConnectorTests.Reset();
@@ -122,6 +147,14 @@ namespace DBTextFinder.Tests
             OracleConnectorTests.Reset();
             AddConnection(ConfigFile, "oradb", OracleConnectorTests.Connection, "DBTFOracleConnector.DBTFOracleConnector|localhost/dbtf_ora");
             Run("SearchWindow", "oradb|TITLE");
+        }
+
+        [Fact]
+        public void SearchWindowRecoversFromSwitchesAndErrors()
+        {
+            MySqlConnection();
+            AddConnection(ConfigFile, "mydb2", MySqlConnectorTests.Connection, "DBTFMySqlConnector.DBTFMySqlConnector|localhost");
+            Run("SearchWindowRecovers", "mydb|title");
         }
 
         [Fact]

@@ -367,25 +367,27 @@ namespace DBTextFinder
                 try
                 {
                     ConnectionStringsSection section = configuration.ConnectionStrings;
-                    // A new name stores ProviderName as "<provider>|<data source>", e.g.
-                    // "Some.Connector|srv01", which loading splits on '|'. An existing name only
-                    // gets its connection string replaced, so its provider and data source part
-                    // keeps the value from the first save.
+                    // ProviderName is stored as "<provider>|<data source>", e.g.
+                    // "Some.Connector|srv01", which loading splits on '|'. An existing name gets
+                    // both its connection string and that part replaced.
                     if (section.ConnectionStrings[name] == null)
                         section.ConnectionStrings.Add (new ConnectionStringSettings (name, condata.StringConnection,
                             condata.ProviderName + "|" + condata.DataSource));
                     else
+                    {
                         section.ConnectionStrings[name].ConnectionString = condata.StringConnection;
+                        section.ConnectionStrings[name].ProviderName = condata.ProviderName + "|" + condata.DataSource;
+                    }
                     // Modified writes only the changed entries.
                     configuration.Save (ConfigurationSaveMode.Modified);
                     // Without the refresh ConfigurationManager.ConnectionStrings keeps the cached
                     // section, and reloading the name would return the old string.
                     ConfigurationManager.RefreshSection ("connectionStrings");
                 }
-                catch (Exception exp)
+                catch (Exception)
                 {
-                    // Save errors are shown here and not passed to the caller.
-                    MessageBox.Show (exp.Message);
+                    // Save errors go to the caller, which shows them instead of reporting the save.
+                    throw;
                 }
            
         }
@@ -447,6 +449,8 @@ namespace DBTextFinder
             {
                 ClearControls ();
                 txtConnectionName.Enabled = true;
+                // A connection loaded before locked the connector list.
+                cbConnector.Enabled = true;
                 return;
             }
             // Clearing first drops values of the previous selection; if no connector matches
@@ -493,6 +497,7 @@ namespace DBTextFinder
                 connector = ClientManager.Create (type,
                     new DummyCallback (), provs[1]);
                 ClientManager.Open(connector);
+                try
                 {
                     ConnectionOptions op = connector.ParseConnectionString (stringConnection);
                     // Closed right after parsing; the steps below only update controls.
@@ -511,6 +516,12 @@ namespace DBTextFinder
                     // under Windows authentication.
                     txtPassword.Enabled = !checkWinAuth.Checked;
                     txtUser.Enabled = !checkWinAuth.Checked;
+                }
+                catch (Exception exp)
+                {
+                    // A stored string that does not parse: the client is closed and the error shown.
+                    ClientManager.Close (connector);
+                    MessageBox.Show (exp.Message);
                 }
             }
             else

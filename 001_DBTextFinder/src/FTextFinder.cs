@@ -408,10 +408,11 @@ namespace DBTextFinder
         /// </summary>
         private void ClearControls()
         {
-            TVElements.Nodes.Clear();
-            // Setting these checkboxes raises CheckedChanged only when the value actually changes.
+            // Setting these checkboxes raises CheckedChanged only when the value actually changes;
+            // a box that was unchecked loads its group, so the tree is cleared after them.
             checkProcs.Checked = true;
             checkTables.Checked = true;
+            TVElements.Nodes.Clear();
             checkIgnoreCase.Checked = false;
             txtSearch.Text = "";
             pEditor.Controls.Clear();
@@ -486,7 +487,8 @@ namespace DBTextFinder
                     sData = Assembly.CreateQualifiedName(oaProvider[0].Split('.')[0], oaProvider[0]);
                     Type oType = Type.GetType(sData);
                     // The form passes itself as the callback, so results arrive through
-                    // SearchResult.
+                    // SearchResult. The connection picked before is closed first.
+                    ClientManager.Close(this.dbtfConnection);
                     this.dbtfConnection = ClientManager.Create(oType, this, oaProvider[1]);
                     ClientManager.Open(this.dbtfConnection);
                     // The connection is assigned before the controls are reset, because resetting
@@ -584,8 +586,16 @@ namespace DBTextFinder
             var oCData = this.connectionData;
 
             // This is awaited, but the matches themselves are delivered through the SearchResult
-            // callback.
-            await this.dbtfConnection.SearchAsync(this.connectionData, tableList, viewList, procedureList, txtSearch.Text, checkIgnoreCase.Checked);
+            // callback. A failed search is shown and ends as a finished one does.
+            try
+            {
+                await this.dbtfConnection.SearchAsync(this.connectionData, tableList, viewList, procedureList, txtSearch.Text, checkIgnoreCase.Checked);
+            }
+            catch (Exception oEx)
+            {
+                MessageBox.Show(oEx.Message);
+                SearchResult(null);
+            }
         }
 
         /// <summary>

@@ -154,6 +154,9 @@ namespace DBTextFinder
         {
             Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
             DBTFConnectors cons = (DBTFConnectors)config.GetSection(Resources.SEC_MODULES);
+            // A config without the section has no modules yet; Install connector adds it.
+            if (cons == null)
+                return;
             // Each module is loaded inside its own try, so one failing module does not stop the
             // rest. Inactive modules are skipped.
             foreach (ConnectorModule m in cons.Modules)
@@ -192,7 +195,10 @@ namespace DBTextFinder
                     bool bActive = true;
                     string fileAsm = Path.GetFileName(OFDlg.FileName);
                     if (cons == null)
+                    {
                         cons = new DBTFConnectors();
+                        config.Sections.Add(Resources.SEC_MODULES, cons);
+                    }
                     if (cons.Modules == null)
                         cons.Modules = new ModuleCollection();
                     foreach (ConnectorModule m in cons.Modules)

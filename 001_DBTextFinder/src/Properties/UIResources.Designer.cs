@@ -408,7 +408,7 @@ namespace DBTextFinder.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Do you want to save the current connection?.
+        ///   Looks up a localized string similar to Do you want to delete the selected record?.
         /// </summary>
         internal static string MSG_QUERYDELETE {
             get {
@@ -435,7 +435,7 @@ namespace DBTextFinder.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Do you want to save the current connection?.
+        ///   Looks up a localized string similar to Do you want to update the selected record?.
         /// </summary>
         internal static string MSG_QUERYUPDATE {
             get {
