@@ -17,7 +17,7 @@ using DBTFWinServiceSqlServer.Properties;
 
 namespace DBTFWinServiceSqlServer
 {
-    [ServiceBehavior(ConcurrencyMode = ConcurrencyMode.Reentrant, InstanceContextMode=InstanceContextMode.Single)]
+    [ServiceBehavior(ConcurrencyMode = ConcurrencyMode.Reentrant, InstanceContextMode=InstanceContextMode.PerSession)]
     public class SqlServerService : IDBTFConnection
     {
         #region Funções base
