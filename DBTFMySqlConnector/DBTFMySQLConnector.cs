@@ -142,7 +142,7 @@ namespace DBTFMySqlConnector
                         }
                         reader.Close();
                     }
-                } catch (Exception ex) { string s = ex.Message; } finally {
+                } catch { } finally {
                     if ((con.State & System.Data.ConnectionState.Open) == System.Data.ConnectionState.Open) {
                         con.Close();
                     }
@@ -747,9 +747,8 @@ namespace DBTFMySqlConnector
                     if (cont && (connection.Scope & SearchScope.Procedures) == SearchScope.Procedures && !string.IsNullOrEmpty(views)) {
                         await SearchViewsAsync(con, views, searchexpr, ignorecase);
                     }
-                } catch (Exception er) {
+                } catch {
                     // A failed search reaches the caller, and the callback gets no end signal.
-                    string s = er.Message;
                     throw;
                 } finally {
                     if ((con.State & ConnectionState.Open) == ConnectionState.Open)

@@ -908,7 +908,7 @@ namespace DBTFOracleConnector
                     }
                 }
                 // A failed search reaches the caller, without the end signal below.
-                catch (Exception er) { string msg = er.Message; throw; }
+                catch { throw; }
                 finally
                 {
                     if ((con.State & ConnectionState.Open) == ConnectionState.Open)

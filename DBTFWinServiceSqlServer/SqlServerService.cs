@@ -207,10 +207,7 @@ namespace DBTFWinServiceSqlServer
                         dr.Close();
                     }
                 }
-                catch (Exception exp)
-                {
-                    string msg = exp.Message;
-                }
+                catch { }
                 finally
                 {
                     if ((dcon.State & ConnectionState.Open) == ConnectionState.Open)
@@ -837,9 +834,8 @@ namespace DBTFWinServiceSqlServer
                         sucs = await SearchViewsAsync(dcon, views, searchexpr, ignorecase);
                     }
                 }
-                catch (Exception exp) /* Erros não esperados: chegam a quem chamou, sem o fim da busca. */
+                catch /* Erros não esperados: chegam a quem chamou, sem o fim da busca. */
                 {
-                    string msg = exp.Message;
                     throw;
                 }
                 finally

@@ -589,7 +589,7 @@ namespace DBTextFinder
             // callback. A failed search is shown and ends as a finished one does.
             try
             {
-                await this.dbtfConnection.SearchAsync(this.connectionData, tableList, viewList, procedureList, txtSearch.Text, checkIgnoreCase.Checked);
+                await this.dbtfConnection.SearchAsync(oCData, tableList, viewList, procedureList, txtSearch.Text, checkIgnoreCase.Checked);
             }
             catch (Exception oEx)
             {

@@ -108,7 +108,7 @@ namespace DBTextFinder
             {
                 try
                 {
-                    AppSettingsSection appSection = (AppSettingsSection)config.AppSettings;
+                    AppSettingsSection appSection = config.AppSettings;
                     // Adds the key on the first change; a plain assignment would fail when the key
                     // is absent.
                     if (appSection.Settings[Resources.SET_LANGUAGE] == null)
