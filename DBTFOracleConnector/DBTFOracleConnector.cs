@@ -12,7 +12,7 @@ namespace DBTFOracleConnector
 {
     public class DBTFOracleConnector : IDBTFConnection
     {
-        private IDBTFSearchCallback v;
+        private IDBTFSearchCallback _Callback;
         private List<ObjectResult> _Results = new List<ObjectResult>();
         public DBTFOracleConnector()
         {
@@ -22,12 +22,12 @@ namespace DBTFOracleConnector
         {
             get
             {
-                return v;
+                return _Callback;
             }
 
             set
             {
-                v = value;
+                _Callback = value;
             }
         }
 
@@ -892,17 +892,17 @@ namespace DBTFOracleConnector
                 {
                     // Tells whether the search may go on; it turns false once the callback asks to
                     // stop.
-                    bool opened = true;
+                    bool cont = true;
                     await con.OpenAsync();
                     if (((connection.Scope & SearchScope.Tables) == SearchScope.Tables) && !String.IsNullOrEmpty(tables))
                     {
-                        opened = await SearchTablesAsync(con, tables, searchexpr, ignorecase);
+                        cont = await SearchTablesAsync(con, tables, searchexpr, ignorecase);
                     }
-                    if (opened && ((connection.Scope & SearchScope.Procedures) == SearchScope.Procedures) && !String.IsNullOrEmpty(procedures))
+                    if (cont && ((connection.Scope & SearchScope.Procedures) == SearchScope.Procedures) && !String.IsNullOrEmpty(procedures))
                     {
-                        opened = await SearchProcsAsync(con, procedures, searchexpr, ignorecase);
+                        cont = await SearchProcsAsync(con, procedures, searchexpr, ignorecase);
                     }
-                    if (opened && ((connection.Scope & SearchScope.Procedures) == SearchScope.Procedures) && !String.IsNullOrEmpty(views))
+                    if (cont && ((connection.Scope & SearchScope.Procedures) == SearchScope.Procedures) && !String.IsNullOrEmpty(views))
                     {
                         await SearchViewsAsync(con, views, searchexpr, ignorecase);
                     }

@@ -369,15 +369,15 @@ namespace DBTFWinServiceSqlServer
                                 strtemp += strcom + QuoteName(colname);
                                 strcom = ",";
                             }
-                            FieldData dtFld9 = new FieldData()
+                            FieldData dtFldCol = new FieldData()
                             {
                                 Name = colname
                             };
                             int keys = Convert.ToInt32(dr["keys"]);
                             if (keys == 1)
                             {
-                                keyfields.Add(dtFld9);
-                                int index = textfields.IndexOf(dtFld9);
+                                keyfields.Add(dtFldCol);
+                                int index = textfields.IndexOf(dtFldCol);
                                 if (index >= 0)
                                 {
                                     textfields.RemoveAt(index);
@@ -385,14 +385,14 @@ namespace DBTFWinServiceSqlServer
                             }
                             else if (keys == 0)
                             {
-                                if (!keyfields.Contains(dtFld9))
+                                if (!keyfields.Contains(dtFldCol))
                                 {
-                                    textfields.Add(dtFld9);
+                                    textfields.Add(dtFldCol);
                                 }
                             }
                             else
                             {
-                                otherfields.Add(dtFld9);
+                                otherfields.Add(dtFldCol);
                             }
                         }//no caso de colunas com chave e não text, não adiciona                
                         dr.Close();//deve fechar o reader para poder executar o command resultante
@@ -478,15 +478,15 @@ namespace DBTFWinServiceSqlServer
                                 strtemp += strcom + QuoteName(colname);
                                 strcom = ",";
                             }
-                            FieldData dtFld9 = new FieldData()
+                            FieldData dtFldCol = new FieldData()
                             {
                                 Name = colname
                             };
                             int keys = Convert.ToInt32(dr["keys"]);
                             if (keys == 1)
                             {
-                                keyfields.Add(dtFld9);
-                                int index = textfields.IndexOf(dtFld9);
+                                keyfields.Add(dtFldCol);
+                                int index = textfields.IndexOf(dtFldCol);
                                 if (index >= 0)
                                 {
                                     textfields.RemoveAt(index);
@@ -494,14 +494,14 @@ namespace DBTFWinServiceSqlServer
                             }
                             else if (keys == 0)
                             {
-                                if (!keyfields.Contains(dtFld9))
+                                if (!keyfields.Contains(dtFldCol))
                                 {
-                                    textfields.Add(dtFld9);
+                                    textfields.Add(dtFldCol);
                                 }
                             }
                             else
                             {
-                                otherfields.Add(dtFld9);
+                                otherfields.Add(dtFldCol);
                             }
                         }//no caso de colunas com chave e não text, não adiciona                
                         dr.Close();//deve fechar o reader para poder executar o command resultante

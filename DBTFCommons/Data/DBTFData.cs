@@ -327,22 +327,22 @@ namespace DBTFCommons.Data
                 // after them, and no spaces. For example, text {A, B} and key {Id} give "A,B,Id".
                 // With no fields at all the result is "". A name found in both lists appears
                 // twice.
-                string sy = "";
-                string ls = "";
-                // ls is empty before the first name and "," after it, which keeps a leading comma
-                // out of the result.
+                string fields = "";
+                string separator = "";
+                // separator is empty before the first name and "," after it, which keeps a leading
+                // comma out of the result.
                 foreach (FieldData fd in _TextFieldsList)
                 {
-                    sy += ls + fd.Name;
-                    ls = ",";
+                    fields += separator + fd.Name;
+                    separator = ",";
                 }
                 foreach (FieldData fd in _KeysList)
                 {
-                    sy += ls + fd.Name;
-                    ls = ",";
+                    fields += separator + fd.Name;
+                    separator = ",";
                 }
 
-                return sy;
+                return fields;
             }
         }
 
@@ -353,15 +353,15 @@ namespace DBTFCommons.Data
         {
             get
             {
-                int sy = 0;
+                int count = 0;
                 // Counts only the text fields that are selected. The constructor clears Selected
                 // on every copy, so this is 0 until the caller sets some fields.
                 foreach (FieldData fd in _TextFieldsList)
                 {
                     if (fd.Selected) 
-                        sy++;
+                        count++;
                 }
-                return sy;
+                return count;
             }
         }
 
@@ -429,21 +429,21 @@ namespace DBTFCommons.Data
         {
             // Format: "Schema.Name(key:value,...): text:value, ...". Keys are separated by "," and
             // text fields by ", ". For example, "dbo.T(Id:5): Note:abc".
-            string sy = Schema + "." + Name + "(";
-            string ls = "";
+            string text = Schema + "." + Name + "(";
+            string separator = "";
             foreach (FieldData fd in _KeysList)
             {
-                sy += ls + fd.Name + ":" + fd.Value;
-                ls = ",";
+                text += separator + fd.Name + ":" + fd.Value;
+                separator = ",";
             }
-            sy += "): ";
-            ls = "";
+            text += "): ";
+            separator = "";
             foreach (FieldData fd in _TextFieldsList)
             {
-                sy += ls + fd.Name + ":" + fd.Value;
-                ls = ", ";
+                text += separator + fd.Name + ":" + fd.Value;
+                separator = ", ";
             }
-            return sy;
+            return text;
         }
     }
 
@@ -554,15 +554,15 @@ namespace DBTFCommons.Data
         {
             get
             {
-                int sy = 0;
+                int count = 0;
                 // This loop goes through the Matches property, so every read first copies the list
                 // into an array.
                 foreach (ProcMatch pm in Matches)
                 {
                     if (pm.Selected) 
-                        sy++;
+                        count++;
                 }
-                return sy;
+                return count;
             }
         }
 

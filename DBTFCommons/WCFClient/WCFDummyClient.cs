@@ -21,18 +21,18 @@ namespace DBTFCommons.WCFClient
         /// <summary>
         /// Only stores whatever callback the host assigns; nothing in this class ever invokes it.
         /// </summary>
-        IDBTFSearchCallback ac;
+        IDBTFSearchCallback _Callback;
 
         public IDBTFSearchCallback Callback
         {
             get
             {
-                return ac;
+                return _Callback;
             }
 
             set
             {
-                ac = value;
+                _Callback = value;
             }
         }
 
