@@ -452,10 +452,10 @@ namespace DBTFMySqlConnector
         private void SearchViews(DbConnection con, string views, string searchexpr, bool ignorecase) {
             Regex rx = ignorecase ? new Regex(searchexpr, RegexOptions.IgnoreCase) : new Regex(searchexpr);
             string[] tb = views.Split(',');
-            string procsql = "select table_name, view_definition from INFORMATION_SCHEMA.VIEWS v where v.table_schema = @Schema and v.table_name = @Vw order by 1";
+            string viewsql = "select table_name, view_definition from INFORMATION_SCHEMA.VIEWS v where v.table_schema = @Schema and v.table_name = @Vw order by 1";
             DbParameter p0, p1;
             using (DbCommand command = con.CreateCommand()) {
-                command.CommandText = procsql;
+                command.CommandText = viewsql;
                 p0 = command.CreateParameter();
                 p0.DbType = DbType.String;
                 p0.ParameterName = "@schema";
@@ -689,10 +689,10 @@ namespace DBTFMySqlConnector
         private async Task<bool> SearchViewsAsync(DbConnection con, string views, string searchexpr, bool ignorecase) {
             Regex rx = ignorecase ? new Regex(searchexpr, RegexOptions.IgnoreCase) : new Regex(searchexpr);
             string[] tb = views.Split(',');
-            string procsql = "select table_name, view_definition from INFORMATION_SCHEMA.VIEWS v where v.table_schema = @Schema and v.table_name = @Vw order by 1";
+            string viewsql = "select table_name, view_definition from INFORMATION_SCHEMA.VIEWS v where v.table_schema = @Schema and v.table_name = @Vw order by 1";
             DbParameter p0, p1;
             using (DbCommand command = con.CreateCommand()) {
-                command.CommandText = procsql;
+                command.CommandText = viewsql;
                 p0 = command.CreateParameter();
                 p0.DbType = DbType.String;
                 p0.ParameterName = "@schema";

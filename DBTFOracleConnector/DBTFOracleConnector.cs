@@ -1124,19 +1124,19 @@ namespace DBTFOracleConnector
 
                     // Deletes the one row given by the stored primary-key values; with no key
                     // fields the WHERE clause is left empty and the statement fails.
-                    string updtxt = "delete " + result.Schema + "." + result.Name + " where ";
+                    string deltxt = "delete " + result.Schema + "." + result.Name + " where ";
                     string coma = "";
 
                     foreach (FieldData f in result.KeyFields)
                     {
-                        updtxt += String.Format("{0}{1}=:{2}", coma, f.Name, f.Name);
+                        deltxt += String.Format("{0}{1}=:{2}", coma, f.Name, f.Name);
                         coma = " and ";
                         DbParameter p = comm.CreateParameter();
                         p.ParameterName = f.Name;
                         p.Value = f.Value;
                         comm.Parameters.Add(p);
                     }
-                    comm.CommandText = updtxt;
+                    comm.CommandText = deltxt;
                     comm.ExecuteNonQuery();
                     trans.Commit();
                 }

@@ -679,12 +679,12 @@ namespace DBTFWinServiceSqlServer
             using (SqlCommand cmd = new SqlCommand("select table_name, view_definition from [INFORMATION_SCHEMA].[VIEWS] v where v.table_schema = @Schema and v.table_name = @Vw order by 1", con))
             {
                 SqlParameter schema = cmd.Parameters.Add("@Schema", SqlDbType.NVarChar);
-                SqlParameter proc = cmd.Parameters.Add("@Vw", SqlDbType.NVarChar);
+                SqlParameter view = cmd.Parameters.Add("@Vw", SqlDbType.NVarChar);
                 foreach (string vp in vps)
                 {
                     string[] ssp = vp.Split('.');
                     schema.Value = ssp[0];
-                    proc.Value = ssp[1];
+                    view.Value = ssp[1];
                     using (SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.SingleRow))
                     {
                         if (dr.Read())
@@ -725,12 +725,12 @@ namespace DBTFWinServiceSqlServer
             using (SqlCommand cmd = new SqlCommand("select table_name, view_definition from [INFORMATION_SCHEMA].[VIEWS] v where v.table_schema = @Schema and v.table_name = @Vw order by 1", con))
             {
                 SqlParameter schema = cmd.Parameters.Add("@Schema", SqlDbType.NVarChar);
-                SqlParameter proc = cmd.Parameters.Add("@Vw", SqlDbType.NVarChar);
+                SqlParameter view = cmd.Parameters.Add("@Vw", SqlDbType.NVarChar);
                 foreach (string vp in vps)
                 {
                     string[] ssp = vp.Split('.');
                     schema.Value = ssp[0];
-                    proc.Value = ssp[1];
+                    view.Value = ssp[1];
                     using (SqlDataReader dr = await cmd.ExecuteReaderAsync(CommandBehavior.SingleRow))
                     {
                         if (await dr.ReadAsync())
@@ -1012,17 +1012,17 @@ namespace DBTFWinServiceSqlServer
                     con.Open();
                     trans = con.BeginTransaction();
                     SqlCommand cmd = new SqlCommand("", con, trans);
-                    string strupd = "delete " + QuoteName(result.Schema) + "." + QuoteName(result.Name) + " where ";
+                    string strdel = "delete " + QuoteName(result.Schema) + "." + QuoteName(result.Name) + " where ";
                     string strcom = "";
                     int pindex = 0;
                     foreach (FieldData fd in result.KeyFields)
                     {
-                        strupd += strcom + QuoteName(fd.Name) + "=@p" + pindex;
+                        strdel += strcom + QuoteName(fd.Name) + "=@p" + pindex;
                         strcom = " and ";
                         cmd.Parameters.AddWithValue("@p" + pindex, fd.Value);
                         pindex++;
                     }
-                    cmd.CommandText = strupd;
+                    cmd.CommandText = strdel;
                     cmd.ExecuteNonQuery();
                     trans.Commit();
                 }

@@ -332,9 +332,9 @@ namespace DBTextFinder
             {
                 TreeNode olSchema = null;
 
-                List<string> olProcedures = new List<string>(this.dbtfConnection.GetViews(cdata, sSchema));
+                List<string> olViews = new List<string>(this.dbtfConnection.GetViews(cdata, sSchema));
 
-                foreach (string sProc in olProcedures)
+                foreach (string sView in olViews)
                 {
                     if (olSchema == null)
                     {
@@ -342,9 +342,9 @@ namespace DBTextFinder
                         olParent.Nodes.Add(olSchema);
                     }
 
-                    TreeNode olProc = new TreeNode(sProc, 5, 5);
-                    olProc.Tag = SearchScope.Tables;
-                    olSchema.Nodes.Add(olProc);
+                    TreeNode olView = new TreeNode(sView, 5, 5);
+                    olView.Tag = SearchScope.Tables;
+                    olSchema.Nodes.Add(olView);
                 }
             }
         }
@@ -705,20 +705,20 @@ namespace DBTextFinder
         /// </summary>
         private void ProcedureReplace(object sender, EventArgs e)
         {
-            CtlProcedure oTable = sender as CtlProcedure;
+            CtlProcedure oProcedure = sender as CtlProcedure;
 
-            if (oTable != null)
+            if (oProcedure != null)
             {
                 try
                 {
                     // Nothing is sent to the server unless at least one match is selected.
-                    if (oTable.Result.SelectedCount == 0)
+                    if (oProcedure.Result.SelectedCount == 0)
                     {
                         MessageBox.Show(UIResources.MSG_NOMATCHSELECTED);
                     }
                     else if (MessageBox.Show(UIResources.MSG_QUERYPROCUPDATE, UIResources.CAP_WARNING, MessageBoxButtons.YesNo) == DialogResult.Yes)
                     {
-                        this.dbtfConnection.Replace(connectionData, oTable.Result, txtSearch.Text, checkIgnoreCase.Checked);
+                        this.dbtfConnection.Replace(connectionData, oProcedure.Result, txtSearch.Text, checkIgnoreCase.Checked);
                         MessageBox.Show(UIResources.MSG_PROCUPDATED);
                         // The search is run again so the results list reflects the replaced text.
                         btnSearch_Click(this, EventArgs.Empty);

@@ -192,7 +192,7 @@ namespace DBTextFinder
                     Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
                     DBTFConnectors cons = (DBTFConnectors)config.GetSection(Resources.SEC_MODULES);
                     bool bNew = true;
-                    bool bActive = true;
+                    bool bLoad = true;
                     string fileAsm = Path.GetFileName(OFDlg.FileName);
                     if (cons == null)
                     {
@@ -208,7 +208,7 @@ namespace DBTextFinder
                         {
                             // True only when the module was inactive and therefore not loaded at
                             // startup.
-                            bActive = !m.Asm.Active;
+                            bLoad = !m.Asm.Active;
                             m.Asm.Active = true;
                             bNew = false;
                             break;
@@ -229,7 +229,7 @@ namespace DBTextFinder
                     {
                         // An already active module is already in lstConnectors; loading it again
                         // would add a duplicate.
-                        if (bActive)
+                        if (bLoad)
                         {
                             InstallConnector(fileAsm);
                         }
